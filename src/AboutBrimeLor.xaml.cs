@@ -1,0 +1,20 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+
+namespace BrimeLor {
+    /// <summary>
+    /// AboutBrimeLor.xaml の相互作用ロジック
+    /// </summary>
+    public partial class AboutBrimeLor : Window {
+        public AboutBrimeLor() {
+            InitializeComponent();
+
+            object attribute = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof( AssemblyInformationalVersionAttribute), false).FirstOrDefault();
+            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+
+            ver_txt.Text = "Version: " + version;
+        }
+    }
+}
