@@ -593,7 +593,7 @@ namespace BrimeLor
             var datauint = new byte[4];
             // The bytes read back are shifted down from bitpos into a 4-byte buffer before
             // conversion.
-            if (!RegsDB.BitCopy(databytes, 0, datauint, bitpos, size))
+            if (!RegsDB.BitCopy(datauint, 0, databytes, bitpos, size))
                 return null;
             var retNullable = _bc.ToInt(datauint, 0, sizeInBytes);
             if (!retNullable.HasValue) return null;
@@ -717,7 +717,7 @@ namespace BrimeLor
             //----------------------
             public bool Enable()
             {
-                var fn = _dll.Run("EnableDataBuf", _sensorid);
+                var fn = _dll.Run("EnableDataBuf", _sensorid, 0, 0, _buffersize, _input.Length, _input);
                 fn.WaitTillFinished();
                 if (fn.IsError) return false;
                 var ret = (DLLEResultCode)fn.Result == DLLEResultCode.OK;

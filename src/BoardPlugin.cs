@@ -29,8 +29,8 @@ namespace BrimeLor {
                 using (Microsoft.CSharp.CSharpCodeProvider provider = new Microsoft.CSharp.CSharpCodeProvider()) {
                     //　コンパイルの設定
                     CompilerParameters cp = new CompilerParameters();
-                    cp.ReferencedAssemblies.Add("system.dll");
-                    cp.ReferencedAssemblies.Add("system.Xml.dll");
+                    cp.ReferencedAssemblies.Add("System.dll");
+                    cp.ReferencedAssemblies.Add("System.Xml.dll");
                     // Referencing this assembly lets plugin sources derive from BoardBase and use
                     // its types.
                     cp.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);

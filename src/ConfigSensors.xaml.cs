@@ -144,6 +144,11 @@ namespace BrimeLor
             };
         }
 
+        private void btnSensorConfig_Click(object sender, RoutedEventArgs e)
+        {
+            SensorConfig(Convert.ToInt32(((Button)sender).Tag));
+        }
+
         private void SensorConfig(int i)
         {
             ConnectControlCfgWindow cfg = new ConnectControlCfgWindow();

@@ -4,12 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Diagnostics;
-using BoardPluginSDK;
 using System.IO;
 
 using BrimeLor.Properties;
-using BoardPluginXethru;
-using ProductUtils;
 
 namespace BrimeLor
 {

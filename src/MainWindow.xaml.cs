@@ -54,7 +54,11 @@ namespace BrimeLor
 			{
 				// Only a successful connect reloads the current layout.
 				if (_core.BoardConnect(cfg))
+				{
+					CreateRegs(cfg);
+					CreateQuickRun(cfg);
 					_avalon.LoadCurrentLayout();
+				}
 				else
 					_avalon.RemoveTempTabs(cfg);
 			}
@@ -80,6 +84,7 @@ namespace BrimeLor
 			cCtrlConnect.BoardConnectPressed = BoardConnectPressed;
 			cCtrlConnect.BoardStartPressed = BoardStartPressed;
 			cCtrlConnect.BoardResumePressed = BoardResumePressed;
+			cCtrlConnect.BoardPowerPressed = _core.ReadPower;
 			cCtrlConnect.GetCurrentContentId = GetCurrentContentId;
 			cCtrlConnect.Init();
 
@@ -232,6 +237,7 @@ namespace BrimeLor
 			regCtrl.Width = double.NaN;
 			// cfg.Regs is filled before the tab is created.
 			cfg.Regs = regCtrl.LoadRegsDatabase(cfg.Info.GetFullFileName(cfg.Info.RegsFile));
+			cfg.Drv.SetRegsDB(cfg.Regs.DB);
 
 			CreateNewTab(regCtrl, cfg.Drv, new SensorDataFormat(regCtrl.Title));
 		}

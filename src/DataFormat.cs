@@ -1,0 +1,10 @@
+namespace BrimeLor
+{
+    /// <summary>
+    /// Display format of a data column.
+    /// </summary>
+    public enum DataFormat
+    {
+        Default,
+    }
+}

@@ -1,0 +1,14 @@
+namespace BrimeLor
+{
+    /// <summary>
+    /// ConfigSensors shows values 0 to 3 by these names and binds the name back.
+    /// </summary>
+    public enum SensorMode
+    {
+        Normal = 0,
+        ShortRange = 1,
+        Narrow_FOV = 2,
+        Narrow_FOV_SR = 3,
+        StatTgtReject = 4,
+    }
+}
