@@ -9,22 +9,12 @@ namespace BrimeLor.ServiceFunctions
     /// </summary>
     public class AvalonTools
     {
-        private readonly DockingManager _manager;
         private readonly LayoutDocumentPane _pane;
         private LayoutAnchorable _startTab;
 
         public AvalonTools(DockingManager manager, LayoutDocumentPane pane)
         {
-            _manager = manager;
             _pane = pane;
-        }
-
-        public DockingManager Manager
-        {
-            get
-            {
-                return _manager;
-            }
         }
 
         /// <summary>

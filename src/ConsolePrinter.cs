@@ -12,13 +12,5 @@ namespace BrimeLor
         {
             _console = console;
         }
-
-        public ConsoleTextBox Output
-        {
-            get
-            {
-                return _console;
-            }
-        }
     }
 }

@@ -11,11 +11,6 @@ namespace BrimeLor
     /// </summary>
     public class ConsoleTextBox : TextBox
     {
-        /// <summary>
-        /// When the text grows past this many characters, its older half is dropped.
-        /// </summary>
-        private const int MAXCHARS = 200000;
-
         public ConsoleTextBox()
         {
             IsReadOnly = true;
@@ -32,11 +27,6 @@ namespace BrimeLor
             {
                 Dispatcher.BeginInvoke(new Action<string>(AppendLine), text);
                 return;
-            }
-            if (Text.Length > MAXCHARS)
-            {
-                int cut = Text.IndexOf('\n', Text.Length - MAXCHARS / 2);
-                Text = cut < 0 ? string.Empty : Text.Substring(cut + 1);
             }
             AppendText(text + Environment.NewLine);
             ScrollToEnd();

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -41,21 +40,10 @@ namespace BrimeLor
 
         public void Add(SensorData data)
         {
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.BeginInvoke(new Action<SensorData>(Add), data);
-                return;
-            }
             if (data == null)
             {
                 return;
             }
-            // A record with more fields than the format names gets columns F<n> for the rest.
-            while (_grid.Columns.Count < data.Count + 1)
-            {
-                AddColumn("F" + (_grid.Columns.Count - 1));
-            }
-
             string[] row = new string[_grid.Columns.Count];
             row[0] = data.Timestamp.ToString();
             for (int i = 1; i < row.Length; i++)

@@ -74,11 +74,6 @@ namespace BrimeLor
 
         public void Add(SensorData data)
         {
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.BeginInvoke(new Action<SensorData>(Add), data);
-                return;
-            }
             if (data == null || data.Count == 0)
             {
                 return;

@@ -27,7 +27,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         }
 
         /// <summary>
-        /// The content whose IsSelected is set, or null. Setting it selects that content.
+        /// The content whose IsSelected is set, or null.
         /// </summary>
         public LayoutAnchorable SelectedContent
         {
@@ -41,20 +41,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                     }
                 }
                 return null;
-            }
-            set
-            {
-                if (value != null)
-                {
-                    value.IsSelected = true;
-                }
-                else
-                {
-                    foreach (LayoutAnchorable a in _children)
-                    {
-                        a.IsSelected = false;
-                    }
-                }
             }
         }
 
