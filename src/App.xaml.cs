@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Threading;
 
 namespace BrimeLor
 {
@@ -9,5 +10,13 @@ namespace BrimeLor
     public partial class App : Application
     {
         public Core TheCore { get; set; }
+
+        // An error that reaches the dispatcher, such as a dead DLL link found by the timer, is
+        // shown to the user and the program goes on.
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            MessageBox.Show(e.Exception.Message);
+            e.Handled = true;
+        }
     }
 }

@@ -112,5 +112,9 @@ namespace BrimeLor {
         private void cButtonPower_Click(object sender, RoutedEventArgs e) {
             _proc(this, UpdateBoardCfgControlAction.Power, _cfg);
         }
+
+        private void cButtonSettings_Click(object sender, RoutedEventArgs e) {
+            _proc(this, UpdateBoardCfgControlAction.Settings, _cfg);
+        }
     }
 }

@@ -351,6 +351,13 @@ namespace BrimeLor
                     sender.UpdateControls();
                     break;
                 case BoardCfgControl.UpdateBoardCfgControlAction.Settings:
+                    ConnectControlCfgWindow cfgWindow = new ConnectControlCfgWindow();
+                    cfgWindow.Set(cfg, _core.Cfgs);
+                    if (cfgWindow.ShowDialog() == true)
+                    {
+                        UpdateCfgs(true);
+                    }
+                    sender.UpdateControls();
                     break;
                 default:
                     break;

@@ -83,7 +83,9 @@ namespace BrimeLor
                 Info = SelectedBoardInfo,
                 IsAutoRun = false,
                 Settings = this.GetSettings(),
-                sensorNumber = sensorId
+                sensorNumber = sensorId,
+                displayId = "Sensor " + sensorId,
+                operatingType = this.GetSettings().OperatingType
             };
             return item;
         }

@@ -191,6 +191,7 @@ namespace BrimeLor
             for(int i=0;i<5;i++){
                 Val[i] = BitConverter.ToInt32(data[i], 0);
             }
+            _log.WriteLine(string.Format("Power: IDDIO={0} PD={1} IDDCOMBO={2} IDDXL={3} IDDG={4}", Val[0], Val[1], Val[2], Val[3], Val[4]));
 
             _log.WriteLine("Measuring '" + cfg.Id + "' power started");
 

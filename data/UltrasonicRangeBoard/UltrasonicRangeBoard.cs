@@ -20,6 +20,7 @@ namespace BrimeLor.Boards
         private ISensorDataReciver _range;
         private ISensorDataReciver _amplitude;
         private ISensorDataReciver _ascan;
+        private ISensorDataReciver _table;
 
         public UltrasonicRangeBoard()
             : base(CreateSettings())
@@ -67,6 +68,7 @@ namespace BrimeLor.Boards
             CreateBufferingFeature(BUFFERSIZE);
             _range = Show.CreatePlot(this, new SensorDataFormat("range", new string[] { "Range (mm)" }));
             _amplitude = Show.CreatePlot(this, new SensorDataFormat("amplitude", new string[] { "Amplitude" }));
+            _table = Show.CreateTable(this, new SensorDataFormat("table", new string[] { "Range (mm)", "Amplitude" }));
             _ascan = null;
             if (GetSettings().GetAscan)
                 _ascan = Show.CreatePlot(this, new SensorDataFormat("ascan", new string[] { "A-Scan" }));
@@ -117,10 +119,14 @@ namespace BrimeLor.Boards
             foreach (byte[] frame in frames.Data)
             {
                 long n = ByteConvert.ToInt(frame, 0, 4).Value;
+                long range = ByteConvert.ToInt(frame, 4, 4).Value;
+                long amplitude = ByteConvert.ToInt(frame, 8, 4).Value;
                 if (_range != null)
-                    _range.Add(new SensorData(n, ByteConvert.ToInt(frame, 4, 4).Value));
+                    _range.Add(new SensorData(n, range));
                 if (_amplitude != null)
-                    _amplitude.Add(new SensorData(n, ByteConvert.ToInt(frame, 8, 4).Value));
+                    _amplitude.Add(new SensorData(n, amplitude));
+                if (_table != null)
+                    _table.Add(new SensorData(n, range, amplitude));
                 if (_ascan != null)
                 {
                     float[] scan = new float[points];

@@ -130,6 +130,9 @@ namespace BrimeLor.Tests
             var range = Records(cfg, "range");
             Assert.Equal(60, range.Count);
             Assert.Equal(60, Records(cfg, "amplitude").Count);
+            var table = Records(cfg, "table");
+            Assert.Equal(range.Select(r => r.Timestamp + " " + r.F0), table.Select(r => r.Timestamp + " " + r.F0));
+            Assert.Equal(Records(cfg, "amplitude").Select(r => r.F0), table.Select(r => r.F1));
             Assert.False(_viz.Tabs.ContainsKey("0 ascan"));
             Assert.All(range, r => Assert.InRange(r.F0, 1, 1000));
             // The stationary target at 300 mm hides the moving one behind it.
@@ -213,6 +216,7 @@ namespace BrimeLor.Tests
         {
             var cfg = Connect(0, 2000);
             _core.ReadPower(cfg);
+            Assert.True(_log.Has("Power: IDDIO=155 PD=40 IDDCOMBO=195 IDDXL=40 IDDG=8"));
             Assert.True(_log.Has("Measuring 'Ultrasonic Range Board 0' power started"));
             Assert.True(_core.CheckFWStatus());
         }
