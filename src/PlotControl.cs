@@ -67,8 +67,7 @@ namespace BrimeLor
             {
                 _name = format.Name ?? string.Empty;
             }
-            _isScan = string.Equals(_name, ASCAN, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(format.Name, ASCAN, StringComparison.OrdinalIgnoreCase);
+            _isScan = string.Equals(_name, ASCAN, StringComparison.OrdinalIgnoreCase);
             Redraw();
         }
 

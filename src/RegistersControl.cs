@@ -103,7 +103,7 @@ namespace BrimeLor
                     {
                         continue;
                     }
-                    int? value = ((RegTransportProvider)_drv).GetOneReg(reg.BankAndAddress);
+                    int? value = _drv.GetOneReg(reg.BankAndAddress);
                     if (value.HasValue)
                     {
                         reg.Value = value.Value;
@@ -143,14 +143,13 @@ namespace BrimeLor
             }
             try
             {
-                RegTransportProvider transport = (RegTransportProvider)_drv;
-                if (!transport.PutOneReg(reg.BankAndAddress, value))
+                if (!_drv.PutOneReg(reg.BankAndAddress, value))
                 {
                     _status.Text = "Write " + reg.Name + " failed";
                     return;
                 }
                 // A readable register is read back; otherwise it shows what was written.
-                int? back = reg.canread ? transport.GetOneReg(reg.BankAndAddress) : value;
+                int? back = reg.canread ? _drv.GetOneReg(reg.BankAndAddress) : value;
                 if (back.HasValue)
                 {
                     reg.Value = back.Value;
