@@ -46,7 +46,7 @@ namespace BrimeLor {
                     CompilerResults cr = provider.CompileAssemblyFromFile(cp, filenames);
 
                     // コンパイルエラー報告
-                    if (cr.Errors.Count > 0) {
+                    if (cr.Errors.HasErrors) {
                         // エラー報告
                         log.WriteLine( string.Empty );
                         log.WriteLine("Compile error");

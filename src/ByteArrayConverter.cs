@@ -46,7 +46,7 @@ namespace BrimeLor {
             case 4:
                 return BitConverter.ToInt32(Shuffle(v), 0);
             default:
-                return 0;
+                return null;
             }
         }
 

@@ -50,8 +50,8 @@ namespace BrimeLor
                 {
                     // Changing the selection raises SelectionChanged, which runs UpdateBoard. That
                     // is what creates SensorMode_cb, fsr_cb, samplingrate_cb and both check boxes
-                    // used below. A board whose settings lack one of those properties leaves that
-                    // field null here.
+                    // used below. A board whose settings lack one of those properties, or whose
+                    // panel failed to build, leaves that field null, and its saved value is skipped.
                     cComboBoxBoards.SelectedItem = sensorinfo;
                 }
                 else
@@ -62,11 +62,14 @@ namespace BrimeLor
                 // Setting the mode fires SensorMode_cb_SelectionChanged, which refills the FSR
                 // list and resets it to the first entry. The mode must therefore be restored
                 // before the FSR index, or the saved FSR would be overwritten.
-                SensorMode_cb.SelectedIndex = Properties.Settings.Default.ModeOfOperation;
-                fsr_cb.SelectedIndex = Properties.Settings.Default.FSR;
+                if (SensorMode_cb != null)
+                    SensorMode_cb.SelectedIndex = Properties.Settings.Default.ModeOfOperation;
+                if (fsr_cb != null)
+                    fsr_cb.SelectedIndex = Properties.Settings.Default.FSR;
                 // The saved sampling-rate index is set before AScan, because toggling AScan
                 // rebuilds the list but keeps this index when the new list is long enough.
-                samplingrate_cb.SelectedIndex = Properties.Settings.Default.SamplingRate;
+                if (samplingrate_cb != null)
+                    samplingrate_cb.SelectedIndex = Properties.Settings.Default.SamplingRate;
                 cmbBoxTxRx0.SelectedIndex = Properties.Settings.Default.Sensor0;
                 cmbBoxTxRx1.SelectedIndex = Properties.Settings.Default.Sensor1;
                 cmbBoxTxRx2.SelectedIndex = Properties.Settings.Default.Sensor2;
@@ -74,8 +77,10 @@ namespace BrimeLor
                 // Checked or Unchecked fires only if this differs from the value the binding
                 // already applied. That swaps the sampling-rate list between the AScan and normal
                 // options.
-                aSCan_chkb.IsChecked = Properties.Settings.Default.AScan;
-                stationaryTargetReject_chkb.IsChecked = Properties.Settings.Default.STR;
+                if (aSCan_chkb != null)
+                    aSCan_chkb.IsChecked = Properties.Settings.Default.AScan;
+                if (stationaryTargetReject_chkb != null)
+                    stationaryTargetReject_chkb.IsChecked = Properties.Settings.Default.STR;
             }
 
         }
@@ -84,16 +89,22 @@ namespace BrimeLor
         {
             // Setting DialogResult works only on a window opened with ShowDialog.
             this.DialogResult = true;
-            Properties.Settings.Default.SamplingRate = samplingrate_cb.SelectedIndex;
-            Properties.Settings.Default.FSR = fsr_cb.SelectedIndex;
+            // A control the board's panel lacks keeps its saved value.
+            if (samplingrate_cb != null)
+                Properties.Settings.Default.SamplingRate = samplingrate_cb.SelectedIndex;
+            if (fsr_cb != null)
+                Properties.Settings.Default.FSR = fsr_cb.SelectedIndex;
             Properties.Settings.Default.SensorName = cComboBoxBoards.SelectedIndex;
-            Properties.Settings.Default.ModeOfOperation = SensorMode_cb.SelectedIndex;
+            if (SensorMode_cb != null)
+                Properties.Settings.Default.ModeOfOperation = SensorMode_cb.SelectedIndex;
             Properties.Settings.Default.Sensor0 = cmbBoxTxRx0.SelectedIndex;
             Properties.Settings.Default.Sensor1 = cmbBoxTxRx1.SelectedIndex;
             Properties.Settings.Default.Sensor2 = cmbBoxTxRx2.SelectedIndex;
             Properties.Settings.Default.Sensor3 = cmbBoxTxRx3.SelectedIndex;
-            Properties.Settings.Default.AScan = aSCan_chkb.IsChecked.Value;
-            Properties.Settings.Default.STR = stationaryTargetReject_chkb.IsChecked.Value;
+            if (aSCan_chkb != null)
+                Properties.Settings.Default.AScan = aSCan_chkb.IsChecked.Value;
+            if (stationaryTargetReject_chkb != null)
+                Properties.Settings.Default.STR = stationaryTargetReject_chkb.IsChecked.Value;
 
              // Index 0 of a channel box means the channel is inactive, so configurations are added
              // only for channels set above it.
@@ -184,8 +195,8 @@ namespace BrimeLor
             if (fsr_cb != null)
             {
                 fsr_cb.Items.Clear();
-                // These strings must match the labels UpdateBoard adds to SensorMode_cb. Only the
-                // two short-range modes use FSRSR_Options.
+                // The items UpdateBoard adds to SensorMode_cb are SensorMode values, compared here
+                // by name. Only the two short-range modes use FSRSR_Options.
                 if (SensorMode_cb.SelectedItem.ToString() == "ShortRange" || SensorMode_cb.SelectedItem.ToString() == "Narrow_FOV_SR")
                 {
                     foreach (int o in settings.FSRSR_Options)
@@ -326,23 +337,24 @@ namespace BrimeLor
                             foreach (SensorMode n in settings.SensorMode_Options)
                             {
                                 int sensorMode = (int)n;
-                                // Mode values 1 to 3 map to named labels. Any other value,
-                                // including 0, is shown as "Normal".
+                                // Mode values 1 to 3 are listed as themselves. Any other value,
+                                // including 0, is listed as Normal. The items are SensorMode values,
+                                // so the SelectedItem binding matches ModeOfOperation.
                                 if (sensorMode == 1)
                                 {
-                                    SensorMode_cb.Items.Add(Convert.ToString("ShortRange"));
+                                    SensorMode_cb.Items.Add(SensorMode.ShortRange);
                                 }
                                 else if (sensorMode == 2)
                                 {
-                                    SensorMode_cb.Items.Add(Convert.ToString("Narrow_FOV"));
+                                    SensorMode_cb.Items.Add(SensorMode.Narrow_FOV);
                                 }
                                 else if(sensorMode == 3)
                                 {
-                                    SensorMode_cb.Items.Add(Convert.ToString("Narrow_FOV_SR"));
+                                    SensorMode_cb.Items.Add(SensorMode.Narrow_FOV_SR);
                                 }
                                 else
                                 {
-                                    SensorMode_cb.Items.Add(Convert.ToString("Normal"));
+                                    SensorMode_cb.Items.Add(SensorMode.Normal);
                                 }
                             }
                             // The handler is attached after the initial selection, so that

@@ -166,7 +166,7 @@ namespace BrimeLor
             }
 
             UpdateCfgs(false);
-            DevString ds = new DevString();
+            DevString ds;
             using (ManagementObjectSearcher searcher =
                 new ManagementObjectSearcher("root\\CIMV2",
                 "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\""))
@@ -187,8 +187,10 @@ namespace BrimeLor
                             if (caption.Contains(port + ")"))
                             {
 
-                                cComboBoxSerialPorts.Items.Add(port);
-                                ds.Name = port;
+                                // One entry per port; the list holds the same entries, so the
+                                // saved port below is found in it.
+                                ds = new DevString() { Name = port };
+                                cComboBoxSerialPorts.Items.Add(ds);
                                 _devstr.Add(ds);
                                 // Each device adds at most one port.
                                 break;
@@ -352,7 +354,7 @@ namespace BrimeLor
                     break;
                 case BoardCfgControl.UpdateBoardCfgControlAction.Settings:
                     ConnectControlCfgWindow cfgWindow = new ConnectControlCfgWindow();
-                    cfgWindow.Set(cfg, _core.Cfgs);
+                    cfgWindow.Set(cfg, _core.Cfgs, _core.Log);
                     if (cfgWindow.ShowDialog() == true)
                     {
                         UpdateCfgs(true);
@@ -375,9 +377,9 @@ namespace BrimeLor
             this.Cursor = System.Windows.Input.Cursors.Wait;
             if (_core.Flash())
             {
-                this.Cursor = System.Windows.Input.Cursors.Arrow;
                 cButtonConnectFW.IsEnabled = true;
             }
+            this.Cursor = System.Windows.Input.Cursors.Arrow;
         }
 
         private void cButtonReset_Click(object sender, RoutedEventArgs e)

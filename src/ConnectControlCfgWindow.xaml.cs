@@ -120,11 +120,16 @@ namespace BrimeLor
                 }
             }
         }
-        public void Set(BoardCfg cfg, BoardCfgCollection cfgs)
+        public void Set(BoardCfg cfg, BoardCfgCollection cfgs, ILogger log)
         {
             _currentdrv = null;
             _cfgs = cfgs;
             _cfg = cfg;
+            _log = log;
+            m_intLocation = cfg.Settings.sensorLocationOnBoard;
+            // The bindings write into the stored settings, so any close but OK puts them back.
+            string saved = cfg.Settings.ToString();
+            Closed += (sender, e) => { if (DialogResult != true) cfg.Settings.FromString(saved); };
             this.Title = "Edit Sensor Board Settings";
             cComboBoxBoards.Items.Add(_cfg.Info);
             // _cfg is assigned first, so the rebuild that this selection change triggers takes the
@@ -248,8 +253,8 @@ namespace BrimeLor
                 else
                 {
                     s = _cfg.Settings;
-                    // Only the new-board Set overload assigns m_intLocation. After the edit
-                    // overload alone it is 0, and that value is written here.
+                    // The edit overload of Set takes m_intLocation from these settings, so the
+                    // stored location is written back unchanged.
                     s.sensorLocationOnBoard = m_intLocation;
                     cTextCfgId.Text = _cfgs.CreateUniqueId(_cfg.Id);
                     this.SetScriptVersion(_cfg.ScriptVersion);
@@ -278,8 +283,8 @@ namespace BrimeLor
                                 Binding binding1 = new Binding();
                                 binding1.Source = s;
                                 binding1.Path = new PropertyPath(str, new object[0]);
-                                // Every keystroke is written straight into s, so the settings
-                                // change even if the dialog is later cancelled.
+                                // Every keystroke is written straight into s. In edit mode a
+                                // cancelled dialog puts the stored settings back.
                                 binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                                 binding1.Mode = BindingMode.TwoWay;
                                 Binding binding = binding1;

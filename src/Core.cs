@@ -204,13 +204,14 @@ namespace BrimeLor
         
         /// <summary>
         /// Order: create driver, clone properties, InitBase then Init, load firmware, open sensor,
-        /// connect, run open script, start, send thresholds. On any failure Drv is cleared,
-        /// IsRunning is false and a fatal error box is shown.
+        /// connect, run open script, start, send thresholds. On any failure a sensor already
+        /// opened is closed with its driver, Drv is cleared, IsRunning is false and a fatal error
+        /// box is shown.
         /// </summary>
         public bool BoardConnect(BoardCfg cfg)
         {
             
-
+            bool opened = false;
             try
             {
                 cfg.Drv = BoardPlugin.Create(cfg.Info.FullClassFiles, cfg.Info.ClassName, _log);
@@ -259,6 +260,7 @@ namespace BrimeLor
                 // The id from the firmware must be set before Connect, so the driver talks to the
                 // right sensor.
                 cfg.Drv.SensorId = n;
+                opened = true;
                
                 cfg.Drv.Connect(_dll, _log, _viz);
                
@@ -275,6 +277,8 @@ namespace BrimeLor
             }
             catch (Exception e)
             {
+                if (opened)
+                    BoardDisconnect(cfg);
                 cfg.Drv = null;
                 cfg.IsRunning = false;
 
@@ -285,16 +289,14 @@ namespace BrimeLor
 
         public void BoardDisconnect(BoardCfg cfg)
         {
-            // Returns early when the DLL is stopped or the driver is already cleared, so repeated
-            // calls do nothing.
-            if (!_dll.IsRunning)
-                return;
-
+            // Returns early when the driver is already cleared, so repeated calls do nothing. With
+            // the DLL stopped the sensor is not closed in it, but the driver is still closed.
             if (cfg.Drv == null)
                 return;
 
             int n = cfg.Drv.SensorId;
-            _dll.CloseSensorEx(cfg.Drv.SensorId);
+            if (_dll.IsRunning)
+                _dll.CloseSensorEx(cfg.Drv.SensorId);
             cfg.Drv.Close();
 
             cfg.IsRunning = false;
@@ -402,15 +404,14 @@ namespace BrimeLor
                 if (!File.Exists(fn))
                     throw new Exception("Firmware file 'BrimeLor_Firmware.elf' not found.");
 
-                Process p;
-                p = Process.Start(
+                using (Process p = Process.Start(
                     new ProcessStartInfo(fn) {CreateNoWindow = true, UseShellExecute = false, WorkingDirectory = ep }
-                    );
-
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new Exception("Please check Troubleshooting page for Flash Atmel");
-                p.Close();
+                    ))
+                {
+                    p.WaitForExit();
+                    if (p.ExitCode != 0)
+                        throw new Exception("Please check Troubleshooting page for Flash Atmel");
+                }
                 Log.WriteLine("BrimeLor firmware download to Atmel is complete!");
 
                 return true;
@@ -435,19 +436,17 @@ namespace BrimeLor
                 if (!File.Exists(fn))
                     throw new Exception("Script file 'SS_reset_atmel.bat' not found.");
 
-                Process p;
-                p = Process.Start(
+                using (Process p = Process.Start(
                     new ProcessStartInfo(fn) {CreateNoWindow = true, UseShellExecute = false, WorkingDirectory = ep }
-                    );
+                    ))
+                {
+                    p.WaitForExit();
 
-                p.WaitForExit();
-
-                if (p.ExitCode != 0)
-                    throw new Exception("Please check Troubleshooting page for Reset Atmel");
+                    if (p.ExitCode != 0)
+                        throw new Exception("Please check Troubleshooting page for Reset Atmel");
+                }
 
                 Log.WriteLine("Atmel MCU reset is complete!");
-
-                p.Close();
 
 
             }

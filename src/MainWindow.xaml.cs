@@ -275,8 +275,8 @@ namespace BrimeLor
 		private void FF_Click(object sender, RoutedEventArgs e)
 		{
 			this.Cursor = Cursors.Wait;
-			if (_core.Flash())
-				this.Cursor = Cursors.Arrow;
+			_core.Flash();
+			this.Cursor = Cursors.Arrow;
 		}
 
 		private void About_Click(object sender, RoutedEventArgs e)

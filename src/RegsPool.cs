@@ -20,11 +20,12 @@ namespace BrimeLor
         public void Load(string filename)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(RegInfo[]));
-            FileStream fs = File.Open(filename, FileMode.Open);
-            // DTDs are prohibited and no resolver is used, so external entities are not fetched.
-            XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-            Regs = serializer.Deserialize(reader) as RegInfo[];
-            fs.Close();
+            using (FileStream fs = File.Open(filename, FileMode.Open))
+            {
+                // DTDs are prohibited and no resolver is used, so external entities are not fetched.
+                XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+                Regs = serializer.Deserialize(reader) as RegInfo[];
+            }
             // Flags are cleared so PORV checks wait for fresh reads. The DB is rebuilt after Regs
             // changes because it is built from this pool.
             DisableValueFlags();

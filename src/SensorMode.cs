@@ -1,7 +1,7 @@
 namespace BrimeLor
 {
     /// <summary>
-    /// ConfigSensors shows values 0 to 3 by these names and binds the name back.
+    /// ConfigSensors lists values 0 to 3 by these names and binds the chosen value back.
     /// </summary>
     public enum SensorMode
     {

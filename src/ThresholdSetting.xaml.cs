@@ -105,16 +105,18 @@ namespace BrimeLor
             // One file per sensor number beside the executable, overwritten each time. Each line
             // is "range-amplitude", holding the range text, not the index.
             string fileÁndDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString() + @"\Sensor_" + _sensorNumber + "_thresholds.txt";
-            StreamWriter sw = new StreamWriter(fileÁndDir,false);
-            for (int i = 0; i < 6;i++ )
+            using (StreamWriter sw = new StreamWriter(fileÁndDir,false))
             {
-                // The index comes from the label, which only changes when a range box loses focus.
-                // Text that isn't a number or is outside 0–65535 makes Convert.ToUInt16 throw.
-                ThresholSelected[i * 2] = Convert.ToUInt16(calculatedRange[i].Content);
-                ThresholSelected[i * 2 + 1] = Convert.ToUInt16(Amplitude[i].Text);
-                sw.WriteLine(RangeIndex[i].Text + "-" + Amplitude[i].Text);
+                for (int i = 0; i < 6;i++ )
+                {
+                    // The index comes from the label, which changes when a range box loses focus
+                    // and on Load. Text that isn't a number or is outside 0–65535 makes
+                    // Convert.ToUInt16 throw; the file is closed all the same.
+                    ThresholSelected[i * 2] = Convert.ToUInt16(calculatedRange[i].Content);
+                    ThresholSelected[i * 2 + 1] = Convert.ToUInt16(Amplitude[i].Text);
+                    sw.WriteLine(RangeIndex[i].Text + "-" + Amplitude[i].Text);
+                }
             }
-            sw.Close();
             this.Close();
         }
         private void BtnLoad_Click(object sender, RoutedEventArgs e)
@@ -132,12 +134,15 @@ namespace BrimeLor
             }
             string sLine = "";
             int iLine = 0;
-            // Loading fills only the text boxes. Labels and ThresholSelected change later, on
-            // leaving a range box and on Done.
+            // Loading fills the text boxes and, as leaving a range box does, the index labels.
+            // ThresholSelected changes on Done.
             while ((sLine = rw.ReadLine()) != null)
             {
                 string[] lineParts = sLine.Split('-');
                 RangeIndex[iLine].Text = lineParts[0];
+                int value;
+                if (int.TryParse(lineParts[0], out value))
+                    calculatedRange[iLine].Content = (value / (_stepsize)).ToString();
                 Amplitude[iLine].Text = lineParts[1];
                 iLine++;
             }

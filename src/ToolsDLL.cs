@@ -737,7 +737,7 @@ namespace BrimeLor
         {
             DLLFunc f = Run("CloseSensor", new object[] { sensorid });
             f.WaitTillFinished();
-            return !(f.IsError ||  ((int)f.Result) == 0 );
+            return !(f.IsError ||  ((int)f.Result) != 0 );
         }
 
         #endregion

@@ -258,10 +258,10 @@ EXPORT int OpenSensorSec(int intrfaceid, int intoptions, int options, int option
 
 EXPORT int CloseSensor(int sid)
 {
-    if (!open_ok(sid)) return 0;
+    if (!open_ok(sid)) return RESULT_FAIL;
     g_s[sid].open = 0;
     g_s[sid].buf_enabled = g_s[sid].buf_running = 0;
-    return 1;
+    return RESULT_OK;
 }
 
 EXPORT int SetStationaryTargetReject(int sid, int range)

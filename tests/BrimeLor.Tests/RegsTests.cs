@@ -54,5 +54,11 @@ namespace BrimeLor.Tests
             Assert.False(RegsDB.BitCopy(untouched, 0, new byte[] { 0xFF }, 6, 3));
             Assert.Equal(new byte[2], untouched);
         }
+
+        [Fact]
+        public void ByteConverterRefusesUnsupportedSizes()
+        {
+            Assert.Null(ByteConverter.LE.ToInt(new byte[] { 1, 2, 3 }, 0, 3));
+        }
     }
 }

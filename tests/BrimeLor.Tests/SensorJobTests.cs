@@ -186,6 +186,37 @@ namespace BrimeLor.Tests
             Assert.False(cfg.IsRunning);
             _core.BoardDisconnect(cfg);
             Assert.Equal(1, _log.Count("Sensor #0 closed"));
+
+            int n;
+            Assert.True(ToolsDLL.Instance.OpenSensorEx(2, 50, 2000, SensorOperationType.TxRx, 1, out n));
+            Assert.True(ToolsDLL.Instance.CloseSensorEx(n));
+            Assert.False(ToolsDLL.Instance.CloseSensorEx(n));
+        }
+
+        [Fact]
+        public void DeadLinkClosesEverySensor()
+        {
+            var cfg = Connect(0, 2000);
+            ToolsDLL.Instance.Run("ReadReg", 0).WaitTillFinished();
+            Assert.False(_core.CheckFWStatus());
+            Assert.Null(cfg.Drv);
+            Assert.False(cfg.IsRunning);
+            Assert.True(_log.Has("Sensor #0 closed"));
+        }
+
+        [Fact]
+        public void DriverThatCompilesWithAWarningIsUsed()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "WarningDriver.cs");
+            System.IO.File.WriteAllText(file, "namespace T { public class W : BrimeLor.BoardBase { public W() : base(new SettingsBase(\"W\")) { int unused; } } }");
+            try
+            {
+                Assert.NotNull(BoardPlugin.Create(new[] { file }, "T.W", _log));
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
