@@ -35,7 +35,7 @@ namespace BrimeLor
         /// Only the id 99 reads as closed. A freshly constructed board has id 0 and therefore
         /// reports opened.
         /// </summary>
-        public bool IsOpened { get { return _sensorid != 99; } }
+        public bool IsOpened { get { return _sensorid != ToolsDLL.SENSORIDERROR; } }
 
         public string Version { get; set; }
 
@@ -423,7 +423,7 @@ namespace BrimeLor
         /// Holds the last bank ChangeBank accepted. It is -1, equal to UNKNOWNBANK, before any
         /// switch.
         /// </summary>
-        protected long _bank = -1;
+        protected long _bank = UNKNOWNBANK;
 
         //----------------------------------------------
         protected virtual bool SplitRegisterAddress(long address, out long addr, out long bank)
@@ -503,9 +503,9 @@ namespace BrimeLor
         /// </summary>
         public int GetPORV(int regnum)
         {
-            if (_regsdb == null) return -1;
+            if (_regsdb == null) return NOTFOUND;
             int ret;
-            if (!_regsdb.GetPORV(regnum, out ret)) return -1;
+            if (!_regsdb.GetPORV(regnum, out ret)) return NOTFOUND;
             return ret;
         }
 

@@ -254,7 +254,7 @@ namespace BrimeLor
 
                 // 99 is the id the firmware returns when its own open failed, even though the call
                 // succeeded.
-                if (n == 99)
+                if (n == ToolsDLL.SENSORIDERROR)
                     throw new Exception("FW reports Open '" + cfg.Id + "' sensor error");
 
                 // The id from the firmware must be set before Connect, so the driver talks to the
