@@ -485,7 +485,7 @@ namespace BrimeLor
         {
             var data = GetRegByte(address);
             if (!data.HasValue) return null;
-            return (int)data.Value;
+            return data.Value;
         }
 
 
@@ -530,7 +530,7 @@ namespace BrimeLor
                 else
                 {
                     // WORD acess
-                    var data = _bc.ToByte((long)value, sizeInBytes);
+                    var data = _bc.ToByte(value, sizeInBytes);
                     // Each byte goes through PutRegByte at address+i, so the bank is re-derived
                     // per byte.
                     if (!PutRegData(address, data, 0, sizeInBytes))
@@ -629,7 +629,7 @@ namespace BrimeLor
             for (int i = 0; i < size; i++)
             {
                 // address+i can carry into the bank byte: 0x01FF + 1 = 0x0200, which is bank 2.
-                if (!PutRegByte((long)(address + i), data[i + startindex])) return false;
+                if (!PutRegByte(address + i, data[i + startindex])) return false;
             }
             return true;
         }

@@ -57,7 +57,7 @@ namespace BrimeLor {
             case 2:
                 // Two bytes are read as a 16-bit integer and widened, not as a half-precision
                 // float.
-                return (float)BitConverter.ToInt16(Shuffle(v), 0);
+                return BitConverter.ToInt16(Shuffle(v), 0);
             case 4:
                 return BitConverter.ToSingle(Shuffle(v), 0);
             default:

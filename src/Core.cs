@@ -243,7 +243,7 @@ namespace BrimeLor
                        
                        _dll.loadFirmwareDetail(cfg.Drv.SFD.getfirmwareInit(),cfg.Drv.SFD.getfimrwareInitsize(),cfg.Drv.SFD.getfimrwareInitAddres(),isshortmode,cfg.Drv.GetSettings().GetAscan,isstimgtmode);
 
-                       _dll.loadFirmware(cfg.Drv.SFD.getSensorFirmware(), (int)cfg.Drv.SFD.getFirmwareSize());
+                       _dll.loadFirmware(cfg.Drv.SFD.getSensorFirmware(), cfg.Drv.SFD.getFirmwareSize());
                        firmwareLoaded = true;
 
                 }

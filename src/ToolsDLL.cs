@@ -387,7 +387,7 @@ namespace BrimeLor
             if (f.IsError)
             {
                 // On error the method returns 10 rather than a value read from the device.
-                return ( byte)10;
+                return 10;
             }
             // Only the low 8 bits of the native result are kept. In the default unchecked context
             // 255 stays 255, 300 becomes 44, and -1 becomes 255.
