@@ -104,8 +104,8 @@ namespace BrimeLor
         {
             // One file per sensor number beside the executable, overwritten each time. Each line
             // is "range-amplitude", holding the range text, not the index.
-            string fileÁndDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString() + @"\Sensor_" + _sensorNumber + "_thresholds.txt";
-            using (StreamWriter sw = new StreamWriter(fileÁndDir,false))
+            string fileAndDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString() + @"\Sensor_" + _sensorNumber + "_thresholds.txt";
+            using (StreamWriter sw = new StreamWriter(fileAndDir,false))
             {
                 for (int i = 0; i < 6;i++ )
                 {
@@ -121,11 +121,11 @@ namespace BrimeLor
         }
         private void BtnLoad_Click(object sender, RoutedEventArgs e)
         {
-            string fileÁndDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString() + @"\Sensor_" + _sensorNumber + "_thresholds.txt";
+            string fileAndDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString() + @"\Sensor_" + _sensorNumber + "_thresholds.txt";
             StreamReader rw = null;
             try
             {
-                rw = new StreamReader(fileÁndDir);
+                rw = new StreamReader(fileAndDir);
             }
             catch
             {
