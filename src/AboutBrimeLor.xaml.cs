@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Windows;
 
@@ -11,7 +10,6 @@ namespace BrimeLor {
         public AboutBrimeLor() {
             InitializeComponent();
 
-            object attribute = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof( AssemblyInformationalVersionAttribute), false).FirstOrDefault();
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             ver_txt.Text = "Version: " + version;

@@ -334,21 +334,21 @@ namespace BrimeLor
                         if (propName == "ModeOfOperation")
                         {
                             SensorMode_cb = new System.Windows.Controls.ComboBox();
-                            foreach (SensorMode n in settings.SensorMode_Options)
+                            foreach (SensorMode mode in settings.SensorMode_Options)
                             {
-                                int sensorMode = (int)n;
-                                // Mode values 1 to 3 are listed as themselves. Any other value,
-                                // including 0, is listed as Normal. The items are SensorMode values,
-                                // so the SelectedItem binding matches ModeOfOperation.
-                                if (sensorMode == 1)
+                                // ShortRange, Narrow_FOV and Narrow_FOV_SR are listed as themselves.
+                                // Any other mode, Normal included, is listed as Normal. The items
+                                // are SensorMode values, so the SelectedItem binding matches
+                                // ModeOfOperation.
+                                if (mode == SensorMode.ShortRange)
                                 {
                                     SensorMode_cb.Items.Add(SensorMode.ShortRange);
                                 }
-                                else if (sensorMode == 2)
+                                else if (mode == SensorMode.Narrow_FOV)
                                 {
                                     SensorMode_cb.Items.Add(SensorMode.Narrow_FOV);
                                 }
-                                else if(sensorMode == 3)
+                                else if(mode == SensorMode.Narrow_FOV_SR)
                                 {
                                     SensorMode_cb.Items.Add(SensorMode.Narrow_FOV_SR);
                                 }
@@ -372,9 +372,9 @@ namespace BrimeLor
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
                             stackPanel.Margin = new System.Windows.Thickness(0);
-                            Label label8 = new Label { Content = "Sensor Mode" };
-                            label8.Width = 120;
-                            stackPanel.Children.Add(label8);
+                            Label label = new Label { Content = "Sensor Mode" };
+                            label.Width = 120;
+                            stackPanel.Children.Add(label);
                             stackPanel.Children.Add(SensorMode_cb);
                             this.cSettingsBox.Children.Add(stackPanel);
                         }
@@ -387,8 +387,7 @@ namespace BrimeLor
                                 SensorComboBoxes[i].Items.Clear();
                                 foreach (SensorOperationType sensorType in settings.SensorOperating_Options)
                                 {
-                                    int operatingtype = (int)sensorType;
-                                    SensorComboBoxes[i].Items.Add(Enum.GetName(typeof(SensorOperationType), operatingtype));
+                                    SensorComboBoxes[i].Items.Add(Enum.GetName(typeof(SensorOperationType), sensorType));
                                 }
                                 // Each channel starts at index 0, which BtnDone treats as
                                 // inactive.
@@ -418,9 +417,9 @@ namespace BrimeLor
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
                             stackPanel.Margin = new System.Windows.Thickness(0);
-                            Label label8 = new Label { Content = "FSR (mm): " };
-                            label8.Width = 120;
-                            stackPanel.Children.Add(label8);
+                            Label label = new Label { Content = "FSR (mm): " };
+                            label.Width = 120;
+                            stackPanel.Children.Add(label);
                             stackPanel.Children.Add(fsr_cb);
                             this.cSettingsBox.Children.Add(stackPanel);
                         }
@@ -447,9 +446,9 @@ namespace BrimeLor
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
                             stackPanel.Margin = new System.Windows.Thickness(0);
-                            Label label8 = new Label { Content = "Sampling Rate (hz): " };
-                            label8.Width = 120;
-                            stackPanel.Children.Add(label8);
+                            Label label = new Label { Content = "Sampling Rate (hz): " };
+                            label.Width = 120;
+                            stackPanel.Children.Add(label);
                             stackPanel.Children.Add(samplingrate_cb);
                             this.cSettingsBox.Children.Add(stackPanel);
                         }
@@ -460,14 +459,14 @@ namespace BrimeLor
                         if (propName == "StationaryTargetReject")
                         {
                             this.stationaryTargetReject_chkb = cb;
-                            Binding binding1 = new Binding
+                            Binding binding = new Binding
                             {
                                 Source = settings,
                                 Path = new PropertyPath(propName),
                                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
                                 Mode = BindingMode.TwoWay
                             };
-                            cb.SetBinding(ToggleButton.IsCheckedProperty, binding1);
+                            cb.SetBinding(ToggleButton.IsCheckedProperty, binding);
                             this.cSettingsBox.Children.Add(cb);
                             if (settings.STRSupported)
                             {
@@ -485,7 +484,7 @@ namespace BrimeLor
                         {
                             // AScan
                             this.aSCan_chkb = cb;
-                            Binding binding1 = new Binding
+                            Binding binding = new Binding
                             {
                                 Source = settings,
                                 Path = new PropertyPath(propName)
@@ -495,9 +494,9 @@ namespace BrimeLor
                             // once.
                             aSCan_chkb.Checked += new RoutedEventHandler(this.aSCan_chkb_Checked);
                             aSCan_chkb.Unchecked += new RoutedEventHandler(this.aSCan_chkb_UnChecked);
-                            binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding1.Mode = BindingMode.TwoWay;
-                            cb.SetBinding(ToggleButton.IsCheckedProperty, binding1);
+                            binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Mode = BindingMode.TwoWay;
+                            cb.SetBinding(ToggleButton.IsCheckedProperty, binding);
                             this.cSettingsBox.Children.Add(cb);
                         }
                     }

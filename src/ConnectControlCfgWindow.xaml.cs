@@ -76,7 +76,7 @@ namespace BrimeLor
         /// </summary>
         public BoardCfg CreateCfg(int sensorId)
         {
-            BoardCfg item = new BoardCfg()
+            return new BoardCfg()
             {
                 Id = _cfgs.CreateUniqueId(cTextCfgId.Text),
                 Drv = null,
@@ -87,7 +87,6 @@ namespace BrimeLor
                 displayId = "Sensor " + sensorId,
                 operatingType = this.GetSettings().OperatingType
             };
-            return item;
         }
         public void Set(BoardInfoCollection boards, BoardCfgCollection cfgs, ILogger log, int location)
         {
@@ -280,22 +279,20 @@ namespace BrimeLor
                                 this.sensor_loc_cb.Text = m_intLocation.ToString();
 
                                 this.sensor_loc_cb.Width = 150.0;
-                                Binding binding1 = new Binding();
-                                binding1.Source = s;
-                                binding1.Path = new PropertyPath(str, new object[0]);
+                                Binding binding = new Binding();
+                                binding.Source = s;
+                                binding.Path = new PropertyPath(str);
                                 // Every keystroke is written straight into s. In edit mode a
                                 // cancelled dialog puts the stored settings back.
-                                binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                                binding1.Mode = BindingMode.TwoWay;
-                                Binding binding = binding1;
+                                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                                binding.Mode = BindingMode.TwoWay;
                                 BindingOperations.SetBinding(sensor_loc_cb, TextBox.TextProperty, binding);
                                 StackPanel panel = new StackPanel();
                                 panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
                                 panel.Margin = new System.Windows.Thickness(0.0);
-                                Label label1 = new Label();
-                                label1.Content = "Sensor Location: ";
-                                label1.Width = 100.0;
-                                Label label = label1;
+                                Label label = new Label();
+                                label.Content = "Sensor Location: ";
+                                label.Width = 100.0;
                                 panel.Children.Add(label);
                                 panel.Children.Add(sensor_loc_cb);
                                 cSettingsBox.Children.Add(panel);
@@ -316,20 +313,18 @@ namespace BrimeLor
                                 // replaces it with the value held in s.
                                 this.fsr_cb.SelectedIndex = 0;
                                 this.fsr_cb.Width = 150.0;
-                                Binding binding1 = new Binding();
-                                binding1.Source = s;
-                                binding1.Path = new PropertyPath(str, new object[0]);
-                                binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                                binding1.Mode = BindingMode.TwoWay;
-                                Binding binding = binding1;
+                                Binding binding = new Binding();
+                                binding.Source = s;
+                                binding.Path = new PropertyPath(str);
+                                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                                binding.Mode = BindingMode.TwoWay;
                                 BindingOperations.SetBinding(fsr_cb, Selector.SelectedItemProperty, binding);
                                 StackPanel panel = new StackPanel();
                                 panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
                                 panel.Margin = new System.Windows.Thickness(0.0);
-                                Label label1 = new Label();
-                                label1.Content = "FSR: ";
-                                label1.Width = 100.0;
-                                Label label = label1;
+                                Label label = new Label();
+                                label.Content = "FSR: ";
+                                label.Width = 100.0;
                                 panel.Children.Add(label);
                                 panel.Children.Add(fsr_cb);
                                 cSettingsBox.Children.Add(panel);
@@ -344,20 +339,18 @@ namespace BrimeLor
                                 }
                                 samplingrate_cb.SelectedIndex = 0;
                                 this.samplingrate_cb.Width = 150.0;
-                                Binding binding1 = new Binding();
-                                binding1.Source = s;
-                                binding1.Path = new PropertyPath(str, new object[0]);
-                                binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                                binding1.Mode = BindingMode.TwoWay;
-                                Binding binding = binding1;
+                                Binding binding = new Binding();
+                                binding.Source = s;
+                                binding.Path = new PropertyPath(str);
+                                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                                binding.Mode = BindingMode.TwoWay;
                                 BindingOperations.SetBinding(samplingrate_cb, Selector.SelectedItemProperty, binding);
                                 StackPanel panel = new StackPanel();
                                 panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
                                 panel.Margin = new System.Windows.Thickness(0.0);
-                                Label label1 = new Label();
-                                label1.Content = "Sampling Rate: ";
-                                label1.Width = 100.0;
-                                Label label = label1;
+                                Label label = new Label();
+                                label.Content = "Sampling Rate: ";
+                                label.Width = 100.0;
                                 panel.Children.Add(label);
                                 panel.Children.Add(samplingrate_cb);
                                 cSettingsBox.Children.Add(panel);

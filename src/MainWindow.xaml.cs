@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -67,8 +66,6 @@ namespace BrimeLor
 		public MainWindow()
 		{
 			InitializeComponent();
-			var attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
-			AssemblyInformationalVersionAttribute attr = attributes.FirstOrDefault() as AssemblyInformationalVersionAttribute;
 			// The core must exist before it is published on App and before Init runs.
 			_core = new Core(new ConsoleLogger(cConsole), new ConsolePrinter(cConsole), ToolsDLL.Instance, this);
 			//Use the Service Locator pattern because the all DLLs are created from _core, so we need to pass it to DLLs
@@ -107,8 +104,7 @@ namespace BrimeLor
 			// The layout is loaded only after the start tab has been set.
 			_avalon.LoadCurrentLayout();
 
-			var v = Assembly.GetExecutingAssembly().GetName().Version;
-			Title = string.Format("SonicLink");
+			Title = "SonicLink";
 
 		}
 
