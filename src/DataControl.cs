@@ -29,21 +29,14 @@ namespace BrimeLor
             _rows.Clear();
             _grid.Columns.Clear();
             AddColumn("Timestamp");
-            if (format != null && format.ColNames != null)
+            foreach (string name in format.ColNames)
             {
-                foreach (string name in format.ColNames)
-                {
-                    AddColumn(name);
-                }
+                AddColumn(name);
             }
         }
 
         public void Add(SensorData data)
         {
-            if (data == null)
-            {
-                return;
-            }
             string[] row = new string[_grid.Columns.Count];
             row[0] = data.Timestamp.ToString();
             for (int i = 1; i < row.Length; i++)

@@ -32,9 +32,7 @@ namespace BrimeLor
 
         private static string ReadNotes()
         {
-            Assembly entry = Assembly.GetEntryAssembly();
-            string dir = entry != null ? Path.GetDirectoryName(entry.Location) : AppDomain.CurrentDomain.BaseDirectory;
-            string file = Path.Combine(dir, RELEASENOTESFILE);
+            string file = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), RELEASENOTESFILE);
             try
             {
                 return File.ReadAllText(file);

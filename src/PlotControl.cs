@@ -59,10 +59,6 @@ namespace BrimeLor
 
         public void SetFormat(SensorDataFormat format)
         {
-            if (format == null)
-            {
-                return;
-            }
             if (_name.Length == 0)
             {
                 _name = format.Name ?? string.Empty;
@@ -73,7 +69,7 @@ namespace BrimeLor
 
         public void Add(SensorData data)
         {
-            if (data == null || data.Count == 0)
+            if (data.Count == 0)
             {
                 return;
             }

@@ -89,7 +89,7 @@ namespace BrimeLor
 
         private void Read_Click(object sender, RoutedEventArgs e)
         {
-            if (_pool == null || _pool.Regs == null || _drv == null)
+            if (_pool == null || _pool.Regs == null)
             {
                 return;
             }
@@ -126,7 +126,7 @@ namespace BrimeLor
         private void Write_Click(object sender, RoutedEventArgs e)
         {
             RegInfo reg = _list.SelectedItem as RegInfo;
-            if (reg == null || !reg.canwrite || _drv == null)
+            if (reg == null || !reg.canwrite)
             {
                 return;
             }

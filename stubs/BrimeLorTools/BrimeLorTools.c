@@ -76,14 +76,14 @@ typedef struct {
 static int g_init;
 static char g_port[256];
 static DataCallback g_cb;
-static int g_fw_loaded, g_detail_loaded, g_short_range, g_get_ascan, g_str201;
+static int g_fw_loaded, g_short_range, g_get_ascan;
 static Sensor g_s[NUM_SENSORS];
 
 static void reset_device(void)
 {
     memset(g_s, 0, sizeof g_s);
-    g_fw_loaded = g_detail_loaded = 0;
-    g_short_range = g_get_ascan = g_str201 = 0;
+    g_fw_loaded = 0;
+    g_short_range = g_get_ascan = 0;
 }
 
 static int sid_ok(int sid) { return sid >= 0 && sid < NUM_SENSORS; }
@@ -217,12 +217,10 @@ EXPORT int ReadRawData(int sid, int size, unsigned char *data)
 
 EXPORT int LoadSensorFirmwareDetail(unsigned char *sf, int size, int address, int shortRange, int getAscan, int STR201)
 {
-    (void)sf; (void)address;
+    (void)sf; (void)address; (void)STR201;
     if (!g_init || size < 0) return RESULT_FAIL;
     g_short_range = shortRange != 0;   /* FSR is used as given either way */
     g_get_ascan = getAscan != 0;
-    g_str201 = STR201 != 0;            /* stored, no effect on the scene */
-    g_detail_loaded = 1;
     return RESULT_OK;
 }
 

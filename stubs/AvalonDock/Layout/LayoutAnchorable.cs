@@ -13,13 +13,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private bool _isVisible = true;
         private bool _isSelected;
 
-        public LayoutAnchorable()
-        {
-            CanClose = true;
-            CanHide = true;
-            CanFloat = true;
-        }
-
         public string Title
         {
             get
@@ -29,7 +22,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set
             {
                 _title = value;
-                OnPropertyChanged("Title");
+                OnChanged();
             }
         }
 
@@ -42,7 +35,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set
             {
                 _contentId = value;
-                OnPropertyChanged("ContentId");
+                OnChanged();
             }
         }
 
@@ -55,7 +48,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set
             {
                 _content = value;
-                OnPropertyChanged("Content");
+                OnChanged();
             }
         }
 
@@ -74,7 +67,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set
             {
                 _isVisible = value;
-                OnPropertyChanged("IsVisible");
+                OnChanged();
             }
         }
 
@@ -101,7 +94,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
                     }
                 }
                 _isSelected = value;
-                OnPropertyChanged("IsSelected");
+                OnChanged();
             }
         }
     }

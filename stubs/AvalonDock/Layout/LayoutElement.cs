@@ -2,19 +2,16 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
     /// <summary>
-    /// Base of every layout element: its parent, the elements below it, and change notice. Any
-    /// change of an element is also reported by the LayoutRoot above it (LayoutRoot.Updated).
+    /// Base of every layout element: its parent and the elements below it. Any change of an
+    /// element is reported by the LayoutRoot above it (LayoutRoot.Updated).
     /// </summary>
-    public abstract class LayoutElement : INotifyPropertyChanged
+    public abstract class LayoutElement
     {
         private static readonly LayoutElement[] NOCHILDREN = new LayoutElement[0];
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public LayoutElement Parent { get; internal set; }
 
@@ -60,13 +57,8 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
         }
 
-        protected void OnPropertyChanged(string name)
+        protected void OnChanged()
         {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
             LayoutRoot root = Root;
             if (root != null)
             {
@@ -82,7 +74,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         {
             SetParent(e.OldItems, null);
             SetParent(e.NewItems, this);
-            OnPropertyChanged("Children");
+            OnChanged();
         }
 
         private void SetParent(IList items, LayoutElement parent)

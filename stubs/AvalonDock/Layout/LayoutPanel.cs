@@ -29,7 +29,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set
             {
                 _orientation = value;
-                OnPropertyChanged("Orientation");
+                OnChanged();
             }
         }
 

@@ -35,7 +35,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
                 {
                     _rootPanel.Parent = this;
                 }
-                OnPropertyChanged("RootPanel");
+                OnChanged();
             }
         }
 
